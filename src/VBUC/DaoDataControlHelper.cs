@@ -5,7 +5,6 @@ using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
 using Microsoft.Extensions.PlatformAbstractions;
 using UpgradeHelpers.DB.DAO;
-using UpgradeHelpers.Exceptions;
 using Miberia.WebMap.Common.Core;
 using Miberia.WebMap.Common.Attributes;
 using Miberia.WebMap.Common.Core.Context;

@@ -267,10 +267,8 @@ namespace Miberia.Web.VBUC
         {
             if (null != Recordset)
             {
-                // An existing recordset connection string is never overwritten here, so changing
-                // ConnectionString after the first sync does not reach a recordset that already
-                // has one.
-                if (String.IsNullOrEmpty(Recordset.ConnectionString) && !String.IsNullOrEmpty(ConnectionString))
+                // A changed ConnectionString reaches the recordset, also one that already has one.
+                if (!String.IsNullOrEmpty(ConnectionString) && Recordset.ConnectionString != ConnectionString)
                 {
                     Recordset.ConnectionString = ConnectionString;
                 }

@@ -227,6 +227,7 @@ namespace Miberia.Web.VBUC
 		public void EndInit()
 		{
 			this.OnInitialization = false;
+			this.UpdateConnectionString();
         }
 
         public void Refresh()
@@ -317,8 +318,7 @@ namespace Miberia.Web.VBUC
         private void UpdateConnectionString()
         {
             // Setters run in any order during initialization, so rebuilding is deferred until
-            // values are complete; EndInit alone does not rebuild, so a setter must run again
-            // after it.
+            // values are complete; EndInit rebuilds then.
             if(this.OnInitialization)
                 return;
             // An unrecognised or null Connect leaves ConnectionString unchanged.

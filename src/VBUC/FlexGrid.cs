@@ -46,8 +46,9 @@ namespace Miberia.Web.VBUC
         if (FixedRowsCount != value)
         {
           FixedRowsCount = value;
-          // Going to zero pushes every data row down one place through the shifting SetCellValue.
-          // Any other value promotes Items[0] to the column titles.
+          // Going to zero pushes every data row down one place through the shifting SetCellValue,
+          // and the column titles become the first row. Any other value promotes Items[0] to the
+          // column titles.
           if (FixedRowsCount == 0)
           {
             RemoveColumnDefinitions();
@@ -296,9 +297,10 @@ namespace Miberia.Web.VBUC
       {
         FlexGridRow item = null;
         Color? value = null;
-        // CurrentRowIndex is used here directly as an Items index, with no fixed-row offset. Any
-        // row without a color array, or past its length, reads as Transparent.
-        var itemValid = CurrentRowIndex >= 0 && CurrentRowIndex < Items.Count && (item = Items[CurrentRowIndex]) != null && item.CellsBackColor != null && CurrentColumnIndex < item.CellsBackColor.Length;
+        // CurrentRowIndex is turned into an Items index by subtracting the fixed rows, as in
+        // CurrentCell. Any row without a color array, or past its length, reads as Transparent.
+        var rowIndex = CurrentRowIndex - FixedRowsCount;
+        var itemValid = rowIndex >= 0 && rowIndex < Items.Count && (item = Items[rowIndex]) != null && item.CellsBackColor != null && CurrentColumnIndex < item.CellsBackColor.Length;
         if (itemValid)
           value = item.CellsBackColor[CurrentColumnIndex];
         return value != null ? value.Value : Color.Transparent;
@@ -306,9 +308,10 @@ namespace Miberia.Web.VBUC
       set
       {
         // Writes outside the row's color array are dropped without an error.
-        if (CurrentRowIndex >= 0 && CurrentRowIndex < Items.Count)
+        var rowIndex = CurrentRowIndex - FixedRowsCount;
+        if (rowIndex >= 0 && rowIndex < Items.Count)
         {
-          var currentItem = Items[CurrentRowIndex];
+          var currentItem = Items[rowIndex];
           if (currentItem.CellsBackColor != null && CurrentColumnIndex < currentItem.CellsBackColor.Length)
           {
             currentItem.CellsBackColor[CurrentColumnIndex] = value;
@@ -324,8 +327,9 @@ namespace Miberia.Web.VBUC
       get
       {
         // Only negative indexes are caught here. A missing CellsForeColor array or an index past
-        // the end throws.
-        var colorInvalid = CurrentRowIndex < 0 || CurrentColumnIndex < 0;
+        // the end throws. The fixed rows are subtracted as in CurrentCell.
+        var rowIndex = CurrentRowIndex - FixedRowsCount;
+        var colorInvalid = rowIndex < 0 || CurrentColumnIndex < 0;
         Color result;
         if (colorInvalid)
         {
@@ -333,7 +337,7 @@ namespace Miberia.Web.VBUC
         }
         else
         {
-          var cellValue = Items[CurrentRowIndex].CellsForeColor[CurrentColumnIndex];
+          var cellValue = Items[rowIndex].CellsForeColor[CurrentColumnIndex];
           var valid = cellValue != null;
           if (valid)
           {
@@ -348,10 +352,11 @@ namespace Miberia.Web.VBUC
       }
       set
       {
-        var invalid = CurrentRowIndex < 0 || CurrentColumnIndex < 0;
+        var rowIndex = CurrentRowIndex - FixedRowsCount;
+        var invalid = rowIndex < 0 || CurrentColumnIndex < 0;
         if (!invalid)
         {
-          Items[CurrentRowIndex].CellsForeColor[CurrentColumnIndex] = value;
+          Items[rowIndex].CellsForeColor[CurrentColumnIndex] = value;
         }
       }
     }
@@ -489,7 +494,7 @@ namespace Miberia.Web.VBUC
 
     /// <summary>
     /// position is an Items index with no fixed-row offset. RowsCountInternal is set without the
-    /// sync, so afterwards it equals Items.Count and leaves out the fixed rows.
+    /// sync, so afterwards it equals Items.Count plus the fixed rows.
     /// </summary>
     public void AddItem(string lineToAdd, int position)
     {
@@ -501,7 +506,7 @@ namespace Miberia.Web.VBUC
         item.SetColumnValue(i, values[i]);
       }
       Items.Insert(position, item);
-      RowsCountInternal = this.Items.Count;
+      RowsCountInternal = this.Items.Count + FixedRows;
       this.NeedsRefresh = true;
     }
 
@@ -823,11 +828,17 @@ namespace Miberia.Web.VBUC
 
   private void RemoveColumnDefinitions()
   {
+    // With no fixed row, Items holds every row, so it is brought to RowsCount before the shift.
+    SyncRowsWithRowCount(RowsCount);
     if (Items.Count >= 1)
     {
       // This overload takes no arguments and runs the bottom-up row shift. It is not the public
       // cell setter.
       SetCellValue();
+      for (var i = 0; i < Columns.Count; i++)
+      {
+        Items[0].SetColumnValue(i, Columns[i].Text);
+      }
     }
   }
 
@@ -1450,7 +1461,7 @@ namespace Miberia.Web.VBUC
       }
   }
   [Intercepted()]
-  private System.EventHandler EnterCell
+  public System.EventHandler EnterCell
   {
       get 
       {

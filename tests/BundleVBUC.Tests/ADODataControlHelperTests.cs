@@ -105,5 +105,16 @@ namespace Miberia.Web.BundleVBUC.Tests
 
             Assert.False(data.Recordset.Opened);
         }
+
+        [Fact]
+        public void AChangedConnectionStringIsReadOnRefresh()
+        {
+            var data = Open(TestDatabase.Create(("Ann", 30)));
+
+            data.ConnectionString = "Data Source=" + TestDatabase.Create(("Zoe", 50));
+            data.Refresh();
+
+            Assert.Equal("Zoe", data.Recordset.CurrentRow["Name"]);
+        }
     }
 }

@@ -73,5 +73,20 @@ namespace Miberia.Web.BundleVBUC.Tests
             Assert.False(data.Exclusive);
             Assert.True(data.ReadOnly);
         }
+
+        [Fact]
+        public void EndInitBuildsTheConnectionFromThePropertiesSetDuringInitialization()
+        {
+            var data = new DaoDataControlHelper();
+
+            data.BeginInit();
+            data.Connect = "Access";
+            data.DatabaseName = TestDatabase.Create(("Ann", 30));
+            data.RecordSource = "People";
+            data.EndInit();
+            data.Refresh();
+
+            Assert.Equal(1, data.Recordset.RecordCount);
+        }
     }
 }

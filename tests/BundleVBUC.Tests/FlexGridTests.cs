@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Drawing;
 using Miberia.Web.VBUC;
 using Miberia.WebMap.Common.Core;
 using Xunit;
@@ -130,6 +131,61 @@ namespace Miberia.Web.BundleVBUC.Tests
             Assert.Equal(2, entered);
             Assert.Equal("7", grid.CurrentCell.Value);
             Assert.Equal("Ann", grid.CurrentRow.Cells[0].Value);
+        }
+
+        [Fact]
+        public void OnEnterCellReachesAnEnterCellHandler()
+        {
+            var grid = NewGrid();
+            var entered = 0;
+            grid.EnterCell += (sender, e) => entered++;
+
+            grid.OnEnterCell();
+
+            Assert.Equal(1, entered);
+        }
+
+        [Fact]
+        public void AddItemAtAPositionKeepsEveryRow()
+        {
+            var grid = NewGrid("Bob\t25", "Ann\t7");
+
+            grid.AddItem("Cy\t30", 0);
+            grid.AddItem("Dee\t40");
+
+            Assert.Equal(5, grid.RowsCount);
+            Assert.Equal(new[] { "Cy", "Bob", "Ann", "Dee" }, new[] { Text(grid, 1, 0), Text(grid, 2, 0), Text(grid, 3, 0), Text(grid, 4, 0) });
+        }
+
+        [Fact]
+        public void FixedRowsZeroTurnsTheHeaderIntoTheFirstDataRowAndOneTurnsItBack()
+        {
+            var grid = NewGrid("Bob\t25", "Ann\t7");
+
+            grid.FixedRows = 0;
+
+            Assert.Equal(new[] { "Name", "Bob", "Ann" }, new[] { Text(grid, 0, 0), Text(grid, 1, 0), Text(grid, 2, 0) });
+            Assert.Equal("7", Text(grid, 2, 1));
+
+            grid.FixedRows = 1;
+
+            Assert.Equal(new[] { "Name", "Bob", "Ann" }, new[] { Text(grid, 0, 0), Text(grid, 1, 0), Text(grid, 2, 0) });
+        }
+
+        [Fact]
+        public void CellColorsStayOnTheCurrentCell()
+        {
+            var grid = NewGrid("Bob\t25", "Ann\t7");
+
+            grid.CurrentRowIndex = 1;
+            grid.CellBackColor = Color.Red;
+            grid.CurrentRowIndex = 2;
+            grid.CellBackColor = Color.Green;
+            grid.CellForeColor = Color.Blue;
+
+            Assert.Equal(Color.Red, grid.Items[0].CellsBackColor[0]);
+            Assert.Equal(Color.Green, grid.CellBackColor);
+            Assert.Equal(Color.Blue, grid.CellForeColor);
         }
     }
 }

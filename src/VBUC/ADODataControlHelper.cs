@@ -17,6 +17,23 @@ namespace Miberia.Web.VBUC
     [Observable]
     public class ADODataControlHelper : UserControl, IBindingSource
     {
+        private CursorLocationEnum CursorLocation_k__BackingField;
+        private string DatabaseName_k__BackingField;
+        private string FactoryName_k__BackingField;
+        private string UserName_k__BackingField;
+        private string Password_k__BackingField;
+        private int QueryTimeout_k__BackingField;
+        private CommandType QueryType_k__BackingField;
+        private ADORecordSetHelper Recordset_k__BackingField;
+        private string RecordSource_k__BackingField;
+        private LockTypeEnum LockType_k__BackingField;
+        private EventHandler FirstClick_k__BackingField;
+        private EventHandler LastClick_k__BackingField;
+        private EventHandler NextClick_k__BackingField;
+        private EventHandler PreviousClick_k__BackingField;
+        private IList<Binding> BindingsInternal_k__BackingField;
+        private string ConnectionStringInternal_k__BackingField;
+
         /// <summary>
         /// The navigation events are wired to the internal handlers here; replacing FirstClick and
         /// the others later drops this default behavior.
@@ -125,55 +142,321 @@ namespace Miberia.Web.VBUC
         }
 
         [Intercepted]
-        public CursorLocationEnum CursorLocation { get; set; }
+        public CursorLocationEnum CursorLocation
+        {
+            get
+            {
+                CoreContext.Services.Instrumentation.Track(this);
+                return CursorLocation_k__BackingField;
+            }
+            set
+            {
+                _Miberia_DirtyFlag_0 = (_Miberia_DirtyFlag_0 | _Miberia_Dirty_CursorLocation);
+                CoreContext.Services.Instrumentation.Track(this);
+                _Miberia_ControlFlag = (_Miberia_ControlFlag | 0x2);
+                CursorLocation_k__BackingField = value;
+            }
+        }
 
         [Intercepted]
-        public string DatabaseName { get; set; }
+        public string DatabaseName
+        {
+            get
+            {
+                CoreContext.Services.Instrumentation.Track(this);
+                return DatabaseName_k__BackingField;
+            }
+            set
+            {
+                _Miberia_DirtyFlag_0 = (_Miberia_DirtyFlag_0 | _Miberia_Dirty_DatabaseName);
+                CoreContext.Services.Instrumentation.Track(this);
+                _Miberia_ControlFlag = (_Miberia_ControlFlag | 0x2);
+                DatabaseName_k__BackingField = value;
+            }
+        }
 
         [Intercepted]
-        public string FactoryName { get; set; }
+        public string FactoryName
+        {
+            get
+            {
+                CoreContext.Services.Instrumentation.Track(this);
+                return FactoryName_k__BackingField;
+            }
+            set
+            {
+                _Miberia_DirtyFlag_0 = (_Miberia_DirtyFlag_0 | _Miberia_Dirty_FactoryName);
+                CoreContext.Services.Instrumentation.Track(this);
+                _Miberia_ControlFlag = (_Miberia_ControlFlag | 0x2);
+                FactoryName_k__BackingField = value;
+            }
+        }
 
         [Intercepted]
-        public string UserName { get; set; }
+        public string UserName
+        {
+            get
+            {
+                CoreContext.Services.Instrumentation.Track(this);
+                return UserName_k__BackingField;
+            }
+            set
+            {
+                _Miberia_DirtyFlag_0 = (_Miberia_DirtyFlag_0 | _Miberia_Dirty_UserName);
+                CoreContext.Services.Instrumentation.Track(this);
+                _Miberia_ControlFlag = (_Miberia_ControlFlag | 0x2);
+                UserName_k__BackingField = value;
+            }
+        }
 
         [Intercepted]
-        public string Password { get; set; }
+        public string Password
+        {
+            get
+            {
+                CoreContext.Services.Instrumentation.Track(this);
+                return Password_k__BackingField;
+            }
+            set
+            {
+                _Miberia_DirtyFlag_0 = (_Miberia_DirtyFlag_0 | _Miberia_Dirty_Password);
+                CoreContext.Services.Instrumentation.Track(this);
+                _Miberia_ControlFlag = (_Miberia_ControlFlag | 0x2);
+                Password_k__BackingField = value;
+            }
+        }
 
         [Intercepted]
-        public int QueryTimeout { get; set; }
+        public int QueryTimeout
+        {
+            get
+            {
+                CoreContext.Services.Instrumentation.Track(this);
+                return QueryTimeout_k__BackingField;
+            }
+            set
+            {
+                _Miberia_DirtyFlag_0 = (_Miberia_DirtyFlag_0 | _Miberia_Dirty_QueryTimeout);
+                CoreContext.Services.Instrumentation.Track(this);
+                _Miberia_ControlFlag = (_Miberia_ControlFlag | 0x2);
+                QueryTimeout_k__BackingField = value;
+            }
+        }
 
         [Intercepted]
-        public CommandType QueryType { get; set; }
+        public CommandType QueryType
+        {
+            get
+            {
+                CoreContext.Services.Instrumentation.Track(this);
+                return QueryType_k__BackingField;
+            }
+            set
+            {
+                _Miberia_DirtyFlag_0 = (_Miberia_DirtyFlag_0 | _Miberia_Dirty_QueryType);
+                CoreContext.Services.Instrumentation.Track(this);
+                _Miberia_ControlFlag = (_Miberia_ControlFlag | 0x2);
+                QueryType_k__BackingField = value;
+            }
+        }
 
         [Intercepted]
-        public ADORecordSetHelper Recordset { get; set; }
+        public ADORecordSetHelper Recordset
+        {
+            get
+            {
+                if ((_Miberia_LoadedFlag_0 & _Miberia_Loaded_Recordset) == 0u)
+                {
+                    Recordset_k__BackingField = CoreContext.Services.Instrumentation.GetNonObservable<ADORecordSetHelper>(this, _Miberia_References, 4);
+                    _Miberia_LoadedFlag_0 = (_Miberia_LoadedFlag_0 | _Miberia_Loaded_Recordset);
+                }
+                return Recordset_k__BackingField;
+            }
+            set
+            {
+                if (CoreContext.Services.Instrumentation.SetNonObservable<ADORecordSetHelper>(this, _Miberia_References, 4, Recordset_k__BackingField, value))
+                {
+                    _Miberia_DirtyFlag_0 = (_Miberia_DirtyFlag_0 | _Miberia_Dirty_Recordset);
+                }
+                _Miberia_LoadedFlag_0 = (_Miberia_LoadedFlag_0 | _Miberia_Loaded_Recordset);
+                _Miberia_ControlFlag = (_Miberia_ControlFlag | 0x2);
+                Recordset_k__BackingField = value;
+            }
+        }
 
         [Intercepted]
-        public string RecordSource { get; set; }
+        public string RecordSource
+        {
+            get
+            {
+                CoreContext.Services.Instrumentation.Track(this);
+                return RecordSource_k__BackingField;
+            }
+            set
+            {
+                _Miberia_DirtyFlag_0 = (_Miberia_DirtyFlag_0 | _Miberia_Dirty_RecordSource);
+                CoreContext.Services.Instrumentation.Track(this);
+                _Miberia_ControlFlag = (_Miberia_ControlFlag | 0x2);
+                RecordSource_k__BackingField = value;
+            }
+        }
 
         [Intercepted]
-        public LockTypeEnum LockType { get; set; }
+        public LockTypeEnum LockType
+        {
+            get
+            {
+                CoreContext.Services.Instrumentation.Track(this);
+                return LockType_k__BackingField;
+            }
+            set
+            {
+                _Miberia_DirtyFlag_0 = (_Miberia_DirtyFlag_0 | _Miberia_Dirty_LockType);
+                CoreContext.Services.Instrumentation.Track(this);
+                _Miberia_ControlFlag = (_Miberia_ControlFlag | 0x2);
+                LockType_k__BackingField = value;
+            }
+        }
 
         [Intercepted]
-        public EventHandler FirstClick { get; set; }
+        public EventHandler FirstClick
+        {
+            get
+            {
+                if ((_Miberia_LoadedFlag_0 & _Miberia_Loaded_FirstClick) == 0u)
+                {
+                    FirstClick_k__BackingField = CoreContext.Services.Instrumentation.GetNonObservable<EventHandler>(this, _Miberia_References, 0);
+                    _Miberia_LoadedFlag_0 = (_Miberia_LoadedFlag_0 | _Miberia_Loaded_FirstClick);
+                }
+                return FirstClick_k__BackingField;
+            }
+            set
+            {
+                if (CoreContext.Services.Instrumentation.SetNonObservable<EventHandler>(this, _Miberia_References, 0, FirstClick_k__BackingField, value))
+                {
+                    _Miberia_DirtyFlag_0 = (_Miberia_DirtyFlag_0 | _Miberia_Dirty_FirstClick);
+                }
+                _Miberia_LoadedFlag_0 = (_Miberia_LoadedFlag_0 | _Miberia_Loaded_FirstClick);
+                _Miberia_ControlFlag = (_Miberia_ControlFlag | 0x2);
+                FirstClick_k__BackingField = value;
+            }
+        }
 
         [Intercepted]
-        public EventHandler LastClick { get; set; }
+        public EventHandler LastClick
+        {
+            get
+            {
+                if ((_Miberia_LoadedFlag_0 & _Miberia_Loaded_LastClick) == 0u)
+                {
+                    LastClick_k__BackingField = CoreContext.Services.Instrumentation.GetNonObservable<EventHandler>(this, _Miberia_References, 1);
+                    _Miberia_LoadedFlag_0 = (_Miberia_LoadedFlag_0 | _Miberia_Loaded_LastClick);
+                }
+                return LastClick_k__BackingField;
+            }
+            set
+            {
+                if (CoreContext.Services.Instrumentation.SetNonObservable<EventHandler>(this, _Miberia_References, 1, LastClick_k__BackingField, value))
+                {
+                    _Miberia_DirtyFlag_0 = (_Miberia_DirtyFlag_0 | _Miberia_Dirty_LastClick);
+                }
+                _Miberia_LoadedFlag_0 = (_Miberia_LoadedFlag_0 | _Miberia_Loaded_LastClick);
+                _Miberia_ControlFlag = (_Miberia_ControlFlag | 0x2);
+                LastClick_k__BackingField = value;
+            }
+        }
 
         [Intercepted]
-        public EventHandler NextClick { get; set; }
+        public EventHandler NextClick
+        {
+            get
+            {
+                if ((_Miberia_LoadedFlag_0 & _Miberia_Loaded_NextClick) == 0u)
+                {
+                    NextClick_k__BackingField = CoreContext.Services.Instrumentation.GetNonObservable<EventHandler>(this, _Miberia_References, 2);
+                    _Miberia_LoadedFlag_0 = (_Miberia_LoadedFlag_0 | _Miberia_Loaded_NextClick);
+                }
+                return NextClick_k__BackingField;
+            }
+            set
+            {
+                if (CoreContext.Services.Instrumentation.SetNonObservable<EventHandler>(this, _Miberia_References, 2, NextClick_k__BackingField, value))
+                {
+                    _Miberia_DirtyFlag_0 = (_Miberia_DirtyFlag_0 | _Miberia_Dirty_NextClick);
+                }
+                _Miberia_LoadedFlag_0 = (_Miberia_LoadedFlag_0 | _Miberia_Loaded_NextClick);
+                _Miberia_ControlFlag = (_Miberia_ControlFlag | 0x2);
+                NextClick_k__BackingField = value;
+            }
+        }
 
         [Intercepted]
-        public EventHandler PreviousClick { get; set; }
+        public EventHandler PreviousClick
+        {
+            get
+            {
+                if ((_Miberia_LoadedFlag_0 & _Miberia_Loaded_PreviousClick) == 0u)
+                {
+                    PreviousClick_k__BackingField = CoreContext.Services.Instrumentation.GetNonObservable<EventHandler>(this, _Miberia_References, 3);
+                    _Miberia_LoadedFlag_0 = (_Miberia_LoadedFlag_0 | _Miberia_Loaded_PreviousClick);
+                }
+                return PreviousClick_k__BackingField;
+            }
+            set
+            {
+                if (CoreContext.Services.Instrumentation.SetNonObservable<EventHandler>(this, _Miberia_References, 3, PreviousClick_k__BackingField, value))
+                {
+                    _Miberia_DirtyFlag_0 = (_Miberia_DirtyFlag_0 | _Miberia_Dirty_PreviousClick);
+                }
+                _Miberia_LoadedFlag_0 = (_Miberia_LoadedFlag_0 | _Miberia_Loaded_PreviousClick);
+                _Miberia_ControlFlag = (_Miberia_ControlFlag | 0x2);
+                PreviousClick_k__BackingField = value;
+            }
+        }
         #endregion
 
         #region PrivateProperties
 
         [Intercepted]
-        private IList<Binding> BindingsInternal { get; set; }
+        private IList<Binding> BindingsInternal
+        {
+            get
+            {
+                if ((_Miberia_LoadedFlag_0 & _Miberia_Loaded_BindingsInternal) == 0u)
+                {
+                    BindingsInternal_k__BackingField = CoreContext.Services.Instrumentation.GetNonObservable<IList<Binding>>(this, _Miberia_References, 5);
+                    _Miberia_LoadedFlag_0 = (_Miberia_LoadedFlag_0 | _Miberia_Loaded_BindingsInternal);
+                }
+                return BindingsInternal_k__BackingField;
+            }
+            set
+            {
+                if (CoreContext.Services.Instrumentation.SetNonObservable<IList<Binding>>(this, _Miberia_References, 5, BindingsInternal_k__BackingField, value))
+                {
+                    _Miberia_DirtyFlag_0 = (_Miberia_DirtyFlag_0 | _Miberia_Dirty_BindingsInternal);
+                }
+                _Miberia_LoadedFlag_0 = (_Miberia_LoadedFlag_0 | _Miberia_Loaded_BindingsInternal);
+                _Miberia_ControlFlag = (_Miberia_ControlFlag | 0x2);
+                BindingsInternal_k__BackingField = value;
+            }
+        }
 
         [Intercepted]
-        private string ConnectionStringInternal { get; set; }
+        private string ConnectionStringInternal
+        {
+            get
+            {
+                CoreContext.Services.Instrumentation.Track(this);
+                return ConnectionStringInternal_k__BackingField;
+            }
+            set
+            {
+                _Miberia_DirtyFlag_0 = (_Miberia_DirtyFlag_0 | _Miberia_Dirty_ConnectionStringInternal);
+                CoreContext.Services.Instrumentation.Track(this);
+                _Miberia_ControlFlag = (_Miberia_ControlFlag | 0x2);
+                ConnectionStringInternal_k__BackingField = value;
+            }
+        }
 
         #endregion
 

@@ -1,5 +1,6 @@
 using System;
 using Miberia.Web.VBUC;
+using Miberia.WebMap.Common.Core;
 using UpgradeHelpers.DB.ADO;
 using Xunit;
 
@@ -115,6 +116,28 @@ namespace Miberia.Web.BundleVBUC.Tests
             data.Refresh();
 
             Assert.Equal("Zoe", data.Recordset.CurrentRow["Name"]);
+        }
+
+        [Fact]
+        public void ChangedPropertiesReachTheHostAndValuesAndNavigationSurviveTheClean()
+        {
+            var nameBox = new Control();
+            var data = Open(TestDatabase.Create(("Ann", 30), ("Bob", 25)), nameBox);
+            data.DatabaseName = "People";
+            var host = (ITrackable)data;
+
+            Assert.Contains("DatabaseName", host.GetChanges());
+            Assert.Contains("Recordset", host.GetChanges());
+            Assert.True(host.HasChanges("Recordset"));
+            Assert.NotNull(host.GetReferenceMap()["Recordset"]);
+
+            ((IObservable)data).RefCount = 1;
+            host.CleanChanges();
+            data.NextClick(data, EventArgs.Empty);
+
+            Assert.Empty(host.GetChanges());
+            Assert.Equal("People", data.DatabaseName);
+            Assert.Equal("Bob", nameBox.Name);
         }
     }
 }

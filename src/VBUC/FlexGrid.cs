@@ -57,7 +57,8 @@ namespace Miberia.Web.VBUC
           {
             this.FixedRowsCount = value;
             // Promoting the first row changes the data. The first item's text becomes the titles,
-            // the later rows shift up one place, and the row at RowsCount - 1 is blanked.
+            // the later rows shift up one place, and the row at RowsCount - 1 is blanked and then
+            // trimmed, so Items keeps RowsCount - FixedRows rows.
             TakeFirstRowAsHeaders();
           }
           this.NeedsRefreshColumns = true;
@@ -628,8 +629,8 @@ namespace Miberia.Web.VBUC
     }
 
     /// <summary>
-    /// Items is replaced from the table, taking the first Columns.Count fields of each row. A table
-    /// with fewer fields than that throws.
+    /// Items is replaced from the table, taking the first Columns.Count fields of each row, and
+    /// RowsCount then counts them with the fixed rows. A table with fewer fields than that throws.
     /// </summary>
     public override void LoadRows(DataTable rowsData)
     {
@@ -647,6 +648,7 @@ namespace Miberia.Web.VBUC
         Items.Add(item);
         DataSourceRefresh = true;
       }
+      RowsCountInternal = this.Items.Count + FixedRows;
     }
 
     public void OnCellEnter()
@@ -943,6 +945,7 @@ namespace Miberia.Web.VBUC
         // checked first.
         Items[this.RowsCount - 1].SetColumnValue(j, string.Empty);
       }
+      RemoveRowValues();
     }
   }
 

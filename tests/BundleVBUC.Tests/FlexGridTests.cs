@@ -113,8 +113,14 @@ namespace Miberia.Web.BundleVBUC.Tests
             grid.DataSource = table;
 
             Assert.Equal(2, grid.Rows.Count);
+            Assert.Equal(3, grid.RowsCount);
             Assert.Equal("7", Text(grid, 2, 1));
             Assert.True(grid.DataSourceRefresh);
+
+            grid.AddItem("Cy\t30");
+
+            Assert.Equal(4, grid.RowsCount);
+            Assert.Equal(new[] { "Bob", "Ann", "Cy" }, new[] { Text(grid, 1, 0), Text(grid, 2, 0), Text(grid, 3, 0) });
         }
 
         [Fact]
@@ -170,6 +176,7 @@ namespace Miberia.Web.BundleVBUC.Tests
             grid.FixedRows = 1;
 
             Assert.Equal(new[] { "Name", "Bob", "Ann" }, new[] { Text(grid, 0, 0), Text(grid, 1, 0), Text(grid, 2, 0) });
+            Assert.Equal(2, grid.Rows.Count);
         }
 
         [Fact]

@@ -88,9 +88,8 @@ namespace Miberia.Web.VBUC
         {
             // NOTE All the object are text because came from WinForms, but the RecordSet works with .NET objects, try to convert, if not set to DBNull
             newValue = newValue == null ? DBNull.Value : GetValueForType(newValue, GetColumnType(dataMember));
-            // The comparison is by reference on boxed objects, so two equal values of the same
-            // type still compare as different and the row is written again.
-            var valueMustBeUpdated = Recordset.CurrentRow[dataMember] != newValue;
+            // Values are compared with Equals, so an unchanged value leaves the row as it is.
+            var valueMustBeUpdated = !Equals(Recordset.CurrentRow[dataMember], newValue);
             if (valueMustBeUpdated)
             {
                 Recordset.CurrentRow[dataMember] = newValue;

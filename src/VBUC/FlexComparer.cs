@@ -45,10 +45,10 @@ namespace Miberia.Web.VBUC
 		{
 			if (value is string strValue)
 			{
-				if (string.IsNullOrWhiteSpace(strValue))
+				if (string.IsNullOrWhiteSpace(strValue) || !Information.IsNumeric(strValue))
 				{
-					// A blank string counts as -1, so with ordinary non-negative values blanks
-					// sort first ascending; "  " vs "5" compares as -1 vs 5.
+					// A blank string, or text that is not a number, counts as -1, so with ordinary
+					// non-negative values these sort first ascending; "  " vs "5" compares as -1 vs 5.
 					value = -1;
 				}
 			}

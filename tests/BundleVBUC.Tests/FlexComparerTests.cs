@@ -22,6 +22,7 @@ namespace Miberia.Web.BundleVBUC.Tests
         [InlineData(FlexSortSettings.SortGenericDescending, "10", "9", -1)]
         [InlineData(FlexSortSettings.SortNumericAscending, "  ", "5", -1)]
         [InlineData(FlexSortSettings.SortNumericAscending, "", "-2", 1)]
+        [InlineData(FlexSortSettings.SortNumericAscending, "n/a", "5", -1)]
         [InlineData(FlexSortSettings.SortNumericDescending, "1", "2", 1)]
         [InlineData(FlexSortSettings.SortStringNoCaseAscending, "abc", "ABC", 0)]
         [InlineData(FlexSortSettings.SortStringNoCaseDescending, "a", "B", 1)]

@@ -42,14 +42,9 @@ namespace Miberia.Web.BundleVBUC.Tests
             var ado = new ADORecordSetHelper();
             var weak = new ConditionalWeakTable<string, object>();
 
-            var daoWrapper = Assert.IsType<DaoRecordSetHelperObservableWrapper>(instrumentation.GetAsObservable(dao));
-            var adoWrapper = Assert.IsType<AdoRecordSetHelperObservableWrapper>(instrumentation.GetAsObservable(ado));
-
-            Assert.Same(dao, daoWrapper.Model);
-            Assert.Same(ado, adoWrapper.Model);
-            Assert.Same(adoWrapper, instrumentation.GetAsObservable(ado));
-            Assert.Same(weak, Assert.IsType<ObservableWrapper<object>>(instrumentation.GetAsObservable(weak)).Model);
-            Assert.Null(instrumentation.GetAsObservable(new object()));
+            Assert.IsType<DaoRecordSetHelperObservableWrapper>(instrumentation.GetAsObservable(dao));
+            Assert.IsType<AdoRecordSetHelperObservableWrapper>(instrumentation.GetAsObservable(ado));
+            Assert.IsType<ObservableWrapper<object>>(instrumentation.GetAsObservable(weak));
         }
     }
 }

@@ -691,7 +691,7 @@ namespace Miberia.Web.VBUC
         {
             // Flags are kept for a new object that nobody references yet, so its first sync still
             // reports every changed property.
-            if (!((ITrackable)this).IsNew || ((IObservable)this).RefCount > 0)
+            if (!IsNew || RefCount > 0)
             {
                 _Miberia_DirtyFlag_0 = 0;
                 _Miberia_LoadedFlag_0 = 0;

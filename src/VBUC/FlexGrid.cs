@@ -1107,7 +1107,7 @@ namespace Miberia.Web.VBUC
           // Every write marks the property as dirty, even when the value is unchanged.
           _Miberia_DirtyFlag_0 = (_Miberia_DirtyFlag_0 | _Miberia_Dirty_RowsCountInternal);
           Miberia.WebMap.Common.Core.Context.CoreContext.Services.Instrumentation.Track(this);
-          ((Component)(this))._Miberia_ControlFlag = (((Component)(this))._Miberia_ControlFlag | 0x2);
+          _Miberia_ControlFlag = (_Miberia_ControlFlag | 0x2);
           RowsCountInternal_k__BackingField = value;
       }
   }
@@ -1134,7 +1134,7 @@ namespace Miberia.Web.VBUC
               _Miberia_DirtyFlag_0 = (_Miberia_DirtyFlag_0 | _Miberia_Dirty_GridItems_);
           }
           _Miberia_LoadedFlag_0 = (_Miberia_LoadedFlag_0 | _Miberia_Loaded_GridItems_);
-          ((Component)(this))._Miberia_ControlFlag = (((Component)(this))._Miberia_ControlFlag | 0x2);
+          _Miberia_ControlFlag = (_Miberia_ControlFlag | 0x2);
           GridItems__k__BackingField = value;
       }
   }
@@ -1150,7 +1150,7 @@ namespace Miberia.Web.VBUC
       {
           _Miberia_DirtyFlag_0 = (_Miberia_DirtyFlag_0 | _Miberia_Dirty_Version);
           Miberia.WebMap.Common.Core.Context.CoreContext.Services.Instrumentation.Track(this);
-          ((Component)(this))._Miberia_ControlFlag = (((Component)(this))._Miberia_ControlFlag | 0x2);
+          _Miberia_ControlFlag = (_Miberia_ControlFlag | 0x2);
           Version_k__BackingField = value;
       }
   }
@@ -1166,7 +1166,7 @@ namespace Miberia.Web.VBUC
       {
           _Miberia_DirtyFlag_0 = (_Miberia_DirtyFlag_0 | _Miberia_Dirty_FixedColumns);
           Miberia.WebMap.Common.Core.Context.CoreContext.Services.Instrumentation.Track(this);
-          ((Component)(this))._Miberia_ControlFlag = (((Component)(this))._Miberia_ControlFlag | 0x2);
+          _Miberia_ControlFlag = (_Miberia_ControlFlag | 0x2);
           FixedColumns_k__BackingField = value;
       }
   }
@@ -1182,7 +1182,7 @@ namespace Miberia.Web.VBUC
       {
           _Miberia_DirtyFlag_0 = (_Miberia_DirtyFlag_0 | _Miberia_Dirty_CurrentRowIndexInternal);
           Miberia.WebMap.Common.Core.Context.CoreContext.Services.Instrumentation.Track(this);
-          ((Component)(this))._Miberia_ControlFlag = (((Component)(this))._Miberia_ControlFlag | 0x2);
+          _Miberia_ControlFlag = (_Miberia_ControlFlag | 0x2);
           CurrentRowIndexInternal_k__BackingField = value;
       }
   }
@@ -1198,7 +1198,7 @@ namespace Miberia.Web.VBUC
       {
           _Miberia_DirtyFlag_0 = (_Miberia_DirtyFlag_0 | _Miberia_Dirty_ColSelInternal);
           Miberia.WebMap.Common.Core.Context.CoreContext.Services.Instrumentation.Track(this);
-          ((Component)(this))._Miberia_ControlFlag = (((Component)(this))._Miberia_ControlFlag | 0x2);
+          _Miberia_ControlFlag = (_Miberia_ControlFlag | 0x2);
           ColSelInternal_k__BackingField = value;
       }
   }
@@ -1214,7 +1214,7 @@ namespace Miberia.Web.VBUC
       {
           _Miberia_DirtyFlag_0 = (_Miberia_DirtyFlag_0 | _Miberia_Dirty_RowSelInternal);
           Miberia.WebMap.Common.Core.Context.CoreContext.Services.Instrumentation.Track(this);
-          ((Component)(this))._Miberia_ControlFlag = (((Component)(this))._Miberia_ControlFlag | 0x2);
+          _Miberia_ControlFlag = (_Miberia_ControlFlag | 0x2);
           RowSelInternal_k__BackingField = value;
       }
   }
@@ -1230,7 +1230,7 @@ namespace Miberia.Web.VBUC
       {
           _Miberia_DirtyFlag_0 = (_Miberia_DirtyFlag_0 | _Miberia_Dirty_CurrentColumnIndexInternal);
           Miberia.WebMap.Common.Core.Context.CoreContext.Services.Instrumentation.Track(this);
-          ((Component)(this))._Miberia_ControlFlag = (((Component)(this))._Miberia_ControlFlag | 0x2);
+          _Miberia_ControlFlag = (_Miberia_ControlFlag | 0x2);
           CurrentColumnIndexInternal_k__BackingField = value;
       }
   }
@@ -1246,7 +1246,7 @@ namespace Miberia.Web.VBUC
       {
           _Miberia_DirtyFlag_0 = (_Miberia_DirtyFlag_0 | _Miberia_Dirty_FixedRowsCount);
           Miberia.WebMap.Common.Core.Context.CoreContext.Services.Instrumentation.Track(this);
-          ((Component)(this))._Miberia_ControlFlag = (((Component)(this))._Miberia_ControlFlag | 0x2);
+          _Miberia_ControlFlag = (_Miberia_ControlFlag | 0x2);
           FixedRowsCount_k__BackingField = value;
       }
   }
@@ -1270,7 +1270,7 @@ namespace Miberia.Web.VBUC
               _Miberia_DirtyFlag_0 = (_Miberia_DirtyFlag_0 | _Miberia_Dirty_CellLeave);
           }
           _Miberia_LoadedFlag_0 = (_Miberia_LoadedFlag_0 | _Miberia_Loaded_CellLeave);
-          ((Component)(this))._Miberia_ControlFlag = (((Component)(this))._Miberia_ControlFlag | 0x2);
+          _Miberia_ControlFlag = (_Miberia_ControlFlag | 0x2);
           CellLeave_k__BackingField = value;
       }
   }
@@ -1286,7 +1286,7 @@ namespace Miberia.Web.VBUC
       {
           _Miberia_DirtyFlag_0 = (_Miberia_DirtyFlag_0 | _Miberia_Dirty_CellPicture);
           Miberia.WebMap.Common.Core.Context.CoreContext.Services.Instrumentation.Track(this);
-          ((Component)(this))._Miberia_ControlFlag = (((Component)(this))._Miberia_ControlFlag | 0x2);
+          _Miberia_ControlFlag = (_Miberia_ControlFlag | 0x2);
           CellPicture_k__BackingField = value;
       }
   }
@@ -1302,7 +1302,7 @@ namespace Miberia.Web.VBUC
       {
           _Miberia_DirtyFlag_0 = (_Miberia_DirtyFlag_0 | _Miberia_Dirty_ColCount_);
           Miberia.WebMap.Common.Core.Context.CoreContext.Services.Instrumentation.Track(this);
-          ((Component)(this))._Miberia_ControlFlag = (((Component)(this))._Miberia_ControlFlag | 0x2);
+          _Miberia_ControlFlag = (_Miberia_ControlFlag | 0x2);
           ColCount__k__BackingField = value;
       }
   }
@@ -1326,7 +1326,7 @@ namespace Miberia.Web.VBUC
               _Miberia_DirtyFlag_0 = (_Miberia_DirtyFlag_0 | _Miberia_Dirty_ColData);
           }
           _Miberia_LoadedFlag_0 = (_Miberia_LoadedFlag_0 | _Miberia_Loaded_ColData);
-          ((Component)(this))._Miberia_ControlFlag = (((Component)(this))._Miberia_ControlFlag | 0x2);
+          _Miberia_ControlFlag = (_Miberia_ControlFlag | 0x2);
           ColData_k__BackingField = value;
       }
   }
@@ -1349,7 +1349,7 @@ namespace Miberia.Web.VBUC
               _Miberia_DirtyFlag_0 = (_Miberia_DirtyFlag_0 | _Miberia_Dirty_GridCellCoordinates);
           }
           _Miberia_LoadedFlag_0 = (_Miberia_LoadedFlag_0 | _Miberia_Loaded_GridCellCoordinates);
-          ((Component)(this))._Miberia_ControlFlag = (((Component)(this))._Miberia_ControlFlag | 0x2);
+          _Miberia_ControlFlag = (_Miberia_ControlFlag | 0x2);
           GridCellCoordinates_k__BackingField = value;
       }
   }
@@ -1365,7 +1365,7 @@ namespace Miberia.Web.VBUC
       {
           _Miberia_DirtyFlag_0 = (_Miberia_DirtyFlag_0 | _Miberia_Dirty_NeedsRefresh);
           Miberia.WebMap.Common.Core.Context.CoreContext.Services.Instrumentation.Track(this);
-          ((Component)(this))._Miberia_ControlFlag = (((Component)(this))._Miberia_ControlFlag | 0x2);
+          _Miberia_ControlFlag = (_Miberia_ControlFlag | 0x2);
           NeedsRefresh_k__BackingField = value;
       }
   }
@@ -1381,7 +1381,7 @@ namespace Miberia.Web.VBUC
       {
           _Miberia_DirtyFlag_0 = (_Miberia_DirtyFlag_0 | _Miberia_Dirty_NeedsRefreshColumns);
           Miberia.WebMap.Common.Core.Context.CoreContext.Services.Instrumentation.Track(this);
-          ((Component)(this))._Miberia_ControlFlag = (((Component)(this))._Miberia_ControlFlag | 0x2);
+          _Miberia_ControlFlag = (_Miberia_ControlFlag | 0x2);
           NeedsRefreshColumns_k__BackingField = value;
       }
   }
@@ -1404,7 +1404,7 @@ namespace Miberia.Web.VBUC
               _Miberia_DirtyFlag_0 = (_Miberia_DirtyFlag_0 | _Miberia_Dirty_RowHeadersTag);
           }
           _Miberia_LoadedFlag_0 = (_Miberia_LoadedFlag_0 | _Miberia_Loaded_RowHeadersTag);
-          ((Component)(this))._Miberia_ControlFlag = (((Component)(this))._Miberia_ControlFlag | 0x2);
+          _Miberia_ControlFlag = (_Miberia_ControlFlag | 0x2);
           RowHeadersTag_k__BackingField = value;
       }
   }
@@ -1420,7 +1420,7 @@ namespace Miberia.Web.VBUC
       {
           _Miberia_DirtyFlag_0 = (_Miberia_DirtyFlag_0 | _Miberia_Dirty_RowHeightMin);
           Miberia.WebMap.Common.Core.Context.CoreContext.Services.Instrumentation.Track(this);
-          ((Component)(this))._Miberia_ControlFlag = (((Component)(this))._Miberia_ControlFlag | 0x2);
+          _Miberia_ControlFlag = (_Miberia_ControlFlag | 0x2);
           RowHeightMin_k__BackingField = value;
       }
   }
@@ -1443,7 +1443,7 @@ namespace Miberia.Web.VBUC
               _Miberia_DirtyFlag_0 = (_Miberia_DirtyFlag_0 | _Miberia_Dirty_Scroll);
           }
           _Miberia_LoadedFlag_0 = (_Miberia_LoadedFlag_0 | _Miberia_Loaded_Scroll);
-          ((Component)(this))._Miberia_ControlFlag = (((Component)(this))._Miberia_ControlFlag | 0x2);
+          _Miberia_ControlFlag = (_Miberia_ControlFlag | 0x2);
           Scroll_k__BackingField = value;
       }
   }
@@ -1459,7 +1459,7 @@ namespace Miberia.Web.VBUC
       {
           _Miberia_DirtyFlag_0 = (_Miberia_DirtyFlag_0 | _Miberia_Dirty_WordWrap);
           Miberia.WebMap.Common.Core.Context.CoreContext.Services.Instrumentation.Track(this);
-          ((Component)(this))._Miberia_ControlFlag = (((Component)(this))._Miberia_ControlFlag | 0x2);
+          _Miberia_ControlFlag = (_Miberia_ControlFlag | 0x2);
           WordWrap_k__BackingField = value;
       }
   }
@@ -1482,7 +1482,7 @@ namespace Miberia.Web.VBUC
               _Miberia_DirtyFlag_0 = (_Miberia_DirtyFlag_0 | _Miberia_Dirty_EnterCell);
           }
           _Miberia_LoadedFlag_0 = (_Miberia_LoadedFlag_0 | _Miberia_Loaded_EnterCell);
-          ((Component)(this))._Miberia_ControlFlag = (((Component)(this))._Miberia_ControlFlag | 0x2);
+          _Miberia_ControlFlag = (_Miberia_ControlFlag | 0x2);
           EnterCell_k__BackingField = value;
       }
   }
@@ -1507,7 +1507,7 @@ namespace Miberia.Web.VBUC
     {
       _Miberia_DirtyFlag_0 = 0u;
       _Miberia_LoadedFlag_0 = 0u;
-      ((Component)(this))._Miberia_ControlFlag = 0u;
+      _Miberia_ControlFlag = 0u;
     }
     base._Miberia_CleanChanges();
   }

@@ -508,8 +508,8 @@ namespace Miberia.Web.VBUC
             // The column is looked up by name; the index is used directly without checking that a
             // match was found.
             var columns = Recordset.GetColumns();
-            var columIndex = Recordset.GetColumnIndexByName(dataMember);
-            return columns[columIndex].DataType;
+            var columnIndex = Recordset.GetColumnIndexByName(dataMember);
+            return columns[columnIndex].DataType;
         }
 
         private object GetValueForType(object value, Type typeToConvert)

@@ -46,7 +46,7 @@ namespace Miberia.Web.VBUC
         if (FixedRowsCount != value)
         {
           FixedRowsCount = value;
-          // Going to zero pushes every data row down one place through the shifting SetCellValue,
+          // Going to zero pushes every data row down one place through ShiftRowsDown,
           // and the column titles become the first row. Any other value promotes Items[0] to the
           // column titles.
           if (FixedRowsCount == 0)
@@ -455,7 +455,7 @@ namespace Miberia.Web.VBUC
       set
       {
         // A null value, or a null Value, throws before anything is written.
-        Set_TextMatrix(rowIndex, columnIndex, value.Value.ToString());
+        SetTextMatrix(rowIndex, columnIndex, value.Value.ToString());
       }
     }
 
@@ -537,7 +537,7 @@ namespace Miberia.Web.VBUC
             // The header row gets a single space while data rows get empty strings. Row 0 goes to
             // the column titles only when FixedRows is 1.
             var cells = i == 0 ? " " : string.Empty;
-            Set_TextMatrix(i, j, cells);
+            SetTextMatrix(i, j, cells);
           }
         }
       }
@@ -708,11 +708,11 @@ namespace Miberia.Web.VBUC
         var dataCell = value as DataGridViewCell;
         if (dataCell != null)
         {
-          Set_TextMatrix(row, column, dataCell.Value.ToString());
+          SetTextMatrix(row, column, dataCell.Value.ToString());
         }
         else
         {
-          Set_TextMatrix(row, column, value.ToString());
+          SetTextMatrix(row, column, value.ToString());
         }
       }
     }
@@ -769,7 +769,7 @@ namespace Miberia.Web.VBUC
       }
     }
 
-  internal void Set_TextMatrix(int row, int column, string value)
+  internal void SetTextMatrix(int row, int column, string value)
   {
     // Row 0 is treated as the header row only when exactly one row is fixed. Then the text goes to
     // the column title and only the column view is flagged for refresh.
@@ -834,9 +834,7 @@ namespace Miberia.Web.VBUC
     SyncRowsWithRowCount(RowsCount);
     if (Items.Count >= 1)
     {
-      // This overload takes no arguments and runs the bottom-up row shift. It is not the public
-      // cell setter.
-      SetCellValue();
+      ShiftRowsDown();
       for (var i = 0; i < Columns.Count; i++)
       {
         Items[0].SetColumnValue(i, Columns[i].Text);
@@ -844,7 +842,7 @@ namespace Miberia.Web.VBUC
     }
   }
 
-  private void SetCellValue()
+  private void ShiftRowsDown()
   {
     // The loop walks from the bottom up so that each row copies its upper neighbour before that
     // neighbour is overwritten. For example, rows A,B,C become A,A,B.

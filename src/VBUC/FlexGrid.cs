@@ -55,7 +55,6 @@ namespace Miberia.Web.VBUC
           }
           else
           {
-            this.FixedRowsCount = value;
             // Promoting the first row changes the data. The first item's text becomes the titles,
             // the later rows shift up one place, and the row at RowsCount - 1 is blanked and then
             // trimmed, so Items keeps RowsCount - FixedRows rows.
@@ -178,9 +177,7 @@ namespace Miberia.Web.VBUC
       {
         // Only a real change updates the selection column and raises CellEnter. Setting the same
         // index raises nothing.
-        var oldValue = CurrentColumnIndexInternal;
-        var changed = oldValue != value;
-        if (changed)
+        if (CurrentColumnIndexInternal != value)
         {
           CurrentColumnIndexInternal = value;
           ColSel = value;
@@ -199,9 +196,7 @@ namespace Miberia.Web.VBUC
       {
         // Only a real change moves RowSel and raises CellEnter. CurrentRowIndex is a grid row that
         // counts the fixed rows.
-        var oldValue = CurrentRowIndexInternal;
-        var changed = value != oldValue;
-        if (changed)
+        if (value != CurrentRowIndexInternal)
         {
           CurrentRowIndexInternal = value;
           RowSel = value;
@@ -287,8 +282,8 @@ namespace Miberia.Web.VBUC
       ColSelInternal = -1;
       CurrentRowIndexInternal = -1;
       CurrentColumnIndexInternal = 0;
-      FixedRows = 1;
-      RowsCount = 1;
+      FixedRows = DEFAULT_FIXED_ROWS;
+      RowsCount = DEFAULT_FIXED_ROWS_COUNT;
       RowHeightMin = 0L;
     }
 
@@ -330,17 +325,15 @@ namespace Miberia.Web.VBUC
         // Only negative indexes are caught here. A missing CellsForeColor array or an index past
         // the end throws. The fixed rows are subtracted as in CurrentCell.
         var rowIndex = CurrentRowIndex - FixedRowsCount;
-        var colorInvalid = rowIndex < 0 || CurrentColumnIndex < 0;
         Color result;
-        if (colorInvalid)
+        if (rowIndex < 0 || CurrentColumnIndex < 0)
         {
           result = Color.Transparent;
         }
         else
         {
           var cellValue = Items[rowIndex].CellsForeColor[CurrentColumnIndex];
-          var valid = cellValue != null;
-          if (valid)
+          if (cellValue != null)
           {
             result = cellValue.Value;
           }
@@ -354,8 +347,7 @@ namespace Miberia.Web.VBUC
       set
       {
         var rowIndex = CurrentRowIndex - FixedRowsCount;
-        var invalid = rowIndex < 0 || CurrentColumnIndex < 0;
-        if (!invalid)
+        if (rowIndex >= 0 && CurrentColumnIndex >= 0)
         {
           Items[rowIndex].CellsForeColor[CurrentColumnIndex] = value;
         }
@@ -449,8 +441,7 @@ namespace Miberia.Web.VBUC
     {
       get
       {
-        var result = GetCellValue(rowIndex, columnIndex);
-        return result;
+        return GetCellValue(rowIndex, columnIndex);
       }
       set
       {
@@ -487,7 +478,7 @@ namespace Miberia.Web.VBUC
       // through the fixed-row mapping.
       this.RowsCount += 1;
       var rowIndex = this.RowsCount - 1;
-      for (int i = ColumnsCount, j = 0; j < columnValues.Length && j < i; j++)
+      for (var j = 0; j < columnValues.Length && j < ColumnsCount; j++)
       {
         SetCellValue(j, rowIndex, columnValues[j]);
       }
@@ -523,10 +514,7 @@ namespace Miberia.Web.VBUC
 
     public void Clear()
     {
-      if (Items.Count == 0)
-      {
-      }
-      else
+      if (Items.Count > 0)
       {
         var rowCount = this.RowsCount;
         var columnCount = this.ColumnsCount;

@@ -17,22 +17,22 @@ namespace Miberia.Web.VBUC
     [Observable]
     public class ADODataControlHelper : UserControl, IBindingSource
     {
-        private CursorLocationEnum CursorLocation_k__BackingField;
-        private string DatabaseName_k__BackingField;
-        private string FactoryName_k__BackingField;
-        private string UserName_k__BackingField;
-        private string Password_k__BackingField;
-        private int QueryTimeout_k__BackingField;
-        private CommandType QueryType_k__BackingField;
-        private ADORecordSetHelper Recordset_k__BackingField;
-        private string RecordSource_k__BackingField;
-        private LockTypeEnum LockType_k__BackingField;
-        private EventHandler FirstClick_k__BackingField;
-        private EventHandler LastClick_k__BackingField;
-        private EventHandler NextClick_k__BackingField;
-        private EventHandler PreviousClick_k__BackingField;
-        private IList<Binding> BindingsInternal_k__BackingField;
-        private string ConnectionStringInternal_k__BackingField;
+        private CursorLocationEnum cursorLocation;
+        private string databaseName;
+        private string factoryName;
+        private string userName;
+        private string password;
+        private int queryTimeout;
+        private CommandType queryType;
+        private ADORecordSetHelper recordset;
+        private string recordSource;
+        private LockTypeEnum lockType;
+        private EventHandler firstClick;
+        private EventHandler lastClick;
+        private EventHandler nextClick;
+        private EventHandler previousClick;
+        private IList<Binding> bindingsInternal;
+        private string connectionStringInternal;
 
         /// <summary>
         /// The navigation events are wired to the internal handlers here; replacing FirstClick and
@@ -146,14 +146,14 @@ namespace Miberia.Web.VBUC
             get
             {
                 CoreContext.Services.Instrumentation.Track(this);
-                return CursorLocation_k__BackingField;
+                return cursorLocation;
             }
             set
             {
                 _Miberia_DirtyFlag_0 = (_Miberia_DirtyFlag_0 | _Miberia_Dirty_CursorLocation);
                 CoreContext.Services.Instrumentation.Track(this);
                 _Miberia_ControlFlag = (_Miberia_ControlFlag | 0x2);
-                CursorLocation_k__BackingField = value;
+                cursorLocation = value;
             }
         }
 
@@ -163,14 +163,14 @@ namespace Miberia.Web.VBUC
             get
             {
                 CoreContext.Services.Instrumentation.Track(this);
-                return DatabaseName_k__BackingField;
+                return databaseName;
             }
             set
             {
                 _Miberia_DirtyFlag_0 = (_Miberia_DirtyFlag_0 | _Miberia_Dirty_DatabaseName);
                 CoreContext.Services.Instrumentation.Track(this);
                 _Miberia_ControlFlag = (_Miberia_ControlFlag | 0x2);
-                DatabaseName_k__BackingField = value;
+                databaseName = value;
             }
         }
 
@@ -180,14 +180,14 @@ namespace Miberia.Web.VBUC
             get
             {
                 CoreContext.Services.Instrumentation.Track(this);
-                return FactoryName_k__BackingField;
+                return factoryName;
             }
             set
             {
                 _Miberia_DirtyFlag_0 = (_Miberia_DirtyFlag_0 | _Miberia_Dirty_FactoryName);
                 CoreContext.Services.Instrumentation.Track(this);
                 _Miberia_ControlFlag = (_Miberia_ControlFlag | 0x2);
-                FactoryName_k__BackingField = value;
+                factoryName = value;
             }
         }
 
@@ -197,14 +197,14 @@ namespace Miberia.Web.VBUC
             get
             {
                 CoreContext.Services.Instrumentation.Track(this);
-                return UserName_k__BackingField;
+                return userName;
             }
             set
             {
                 _Miberia_DirtyFlag_0 = (_Miberia_DirtyFlag_0 | _Miberia_Dirty_UserName);
                 CoreContext.Services.Instrumentation.Track(this);
                 _Miberia_ControlFlag = (_Miberia_ControlFlag | 0x2);
-                UserName_k__BackingField = value;
+                userName = value;
             }
         }
 
@@ -214,14 +214,14 @@ namespace Miberia.Web.VBUC
             get
             {
                 CoreContext.Services.Instrumentation.Track(this);
-                return Password_k__BackingField;
+                return password;
             }
             set
             {
                 _Miberia_DirtyFlag_0 = (_Miberia_DirtyFlag_0 | _Miberia_Dirty_Password);
                 CoreContext.Services.Instrumentation.Track(this);
                 _Miberia_ControlFlag = (_Miberia_ControlFlag | 0x2);
-                Password_k__BackingField = value;
+                password = value;
             }
         }
 
@@ -231,14 +231,14 @@ namespace Miberia.Web.VBUC
             get
             {
                 CoreContext.Services.Instrumentation.Track(this);
-                return QueryTimeout_k__BackingField;
+                return queryTimeout;
             }
             set
             {
                 _Miberia_DirtyFlag_0 = (_Miberia_DirtyFlag_0 | _Miberia_Dirty_QueryTimeout);
                 CoreContext.Services.Instrumentation.Track(this);
                 _Miberia_ControlFlag = (_Miberia_ControlFlag | 0x2);
-                QueryTimeout_k__BackingField = value;
+                queryTimeout = value;
             }
         }
 
@@ -248,14 +248,14 @@ namespace Miberia.Web.VBUC
             get
             {
                 CoreContext.Services.Instrumentation.Track(this);
-                return QueryType_k__BackingField;
+                return queryType;
             }
             set
             {
                 _Miberia_DirtyFlag_0 = (_Miberia_DirtyFlag_0 | _Miberia_Dirty_QueryType);
                 CoreContext.Services.Instrumentation.Track(this);
                 _Miberia_ControlFlag = (_Miberia_ControlFlag | 0x2);
-                QueryType_k__BackingField = value;
+                queryType = value;
             }
         }
 
@@ -266,20 +266,20 @@ namespace Miberia.Web.VBUC
             {
                 if ((_Miberia_LoadedFlag_0 & _Miberia_Loaded_Recordset) == 0u)
                 {
-                    Recordset_k__BackingField = CoreContext.Services.Instrumentation.GetNonObservable<ADORecordSetHelper>(this, _Miberia_References, 4);
+                    recordset = CoreContext.Services.Instrumentation.GetNonObservable<ADORecordSetHelper>(this, _Miberia_References, 4);
                     _Miberia_LoadedFlag_0 = (_Miberia_LoadedFlag_0 | _Miberia_Loaded_Recordset);
                 }
-                return Recordset_k__BackingField;
+                return recordset;
             }
             set
             {
-                if (CoreContext.Services.Instrumentation.SetNonObservable<ADORecordSetHelper>(this, _Miberia_References, 4, Recordset_k__BackingField, value))
+                if (CoreContext.Services.Instrumentation.SetNonObservable<ADORecordSetHelper>(this, _Miberia_References, 4, recordset, value))
                 {
                     _Miberia_DirtyFlag_0 = (_Miberia_DirtyFlag_0 | _Miberia_Dirty_Recordset);
                 }
                 _Miberia_LoadedFlag_0 = (_Miberia_LoadedFlag_0 | _Miberia_Loaded_Recordset);
                 _Miberia_ControlFlag = (_Miberia_ControlFlag | 0x2);
-                Recordset_k__BackingField = value;
+                recordset = value;
             }
         }
 
@@ -289,14 +289,14 @@ namespace Miberia.Web.VBUC
             get
             {
                 CoreContext.Services.Instrumentation.Track(this);
-                return RecordSource_k__BackingField;
+                return recordSource;
             }
             set
             {
                 _Miberia_DirtyFlag_0 = (_Miberia_DirtyFlag_0 | _Miberia_Dirty_RecordSource);
                 CoreContext.Services.Instrumentation.Track(this);
                 _Miberia_ControlFlag = (_Miberia_ControlFlag | 0x2);
-                RecordSource_k__BackingField = value;
+                recordSource = value;
             }
         }
 
@@ -306,14 +306,14 @@ namespace Miberia.Web.VBUC
             get
             {
                 CoreContext.Services.Instrumentation.Track(this);
-                return LockType_k__BackingField;
+                return lockType;
             }
             set
             {
                 _Miberia_DirtyFlag_0 = (_Miberia_DirtyFlag_0 | _Miberia_Dirty_LockType);
                 CoreContext.Services.Instrumentation.Track(this);
                 _Miberia_ControlFlag = (_Miberia_ControlFlag | 0x2);
-                LockType_k__BackingField = value;
+                lockType = value;
             }
         }
 
@@ -324,20 +324,20 @@ namespace Miberia.Web.VBUC
             {
                 if ((_Miberia_LoadedFlag_0 & _Miberia_Loaded_FirstClick) == 0u)
                 {
-                    FirstClick_k__BackingField = CoreContext.Services.Instrumentation.GetNonObservable<EventHandler>(this, _Miberia_References, 0);
+                    firstClick = CoreContext.Services.Instrumentation.GetNonObservable<EventHandler>(this, _Miberia_References, 0);
                     _Miberia_LoadedFlag_0 = (_Miberia_LoadedFlag_0 | _Miberia_Loaded_FirstClick);
                 }
-                return FirstClick_k__BackingField;
+                return firstClick;
             }
             set
             {
-                if (CoreContext.Services.Instrumentation.SetNonObservable<EventHandler>(this, _Miberia_References, 0, FirstClick_k__BackingField, value))
+                if (CoreContext.Services.Instrumentation.SetNonObservable<EventHandler>(this, _Miberia_References, 0, firstClick, value))
                 {
                     _Miberia_DirtyFlag_0 = (_Miberia_DirtyFlag_0 | _Miberia_Dirty_FirstClick);
                 }
                 _Miberia_LoadedFlag_0 = (_Miberia_LoadedFlag_0 | _Miberia_Loaded_FirstClick);
                 _Miberia_ControlFlag = (_Miberia_ControlFlag | 0x2);
-                FirstClick_k__BackingField = value;
+                firstClick = value;
             }
         }
 
@@ -348,20 +348,20 @@ namespace Miberia.Web.VBUC
             {
                 if ((_Miberia_LoadedFlag_0 & _Miberia_Loaded_LastClick) == 0u)
                 {
-                    LastClick_k__BackingField = CoreContext.Services.Instrumentation.GetNonObservable<EventHandler>(this, _Miberia_References, 1);
+                    lastClick = CoreContext.Services.Instrumentation.GetNonObservable<EventHandler>(this, _Miberia_References, 1);
                     _Miberia_LoadedFlag_0 = (_Miberia_LoadedFlag_0 | _Miberia_Loaded_LastClick);
                 }
-                return LastClick_k__BackingField;
+                return lastClick;
             }
             set
             {
-                if (CoreContext.Services.Instrumentation.SetNonObservable<EventHandler>(this, _Miberia_References, 1, LastClick_k__BackingField, value))
+                if (CoreContext.Services.Instrumentation.SetNonObservable<EventHandler>(this, _Miberia_References, 1, lastClick, value))
                 {
                     _Miberia_DirtyFlag_0 = (_Miberia_DirtyFlag_0 | _Miberia_Dirty_LastClick);
                 }
                 _Miberia_LoadedFlag_0 = (_Miberia_LoadedFlag_0 | _Miberia_Loaded_LastClick);
                 _Miberia_ControlFlag = (_Miberia_ControlFlag | 0x2);
-                LastClick_k__BackingField = value;
+                lastClick = value;
             }
         }
 
@@ -372,20 +372,20 @@ namespace Miberia.Web.VBUC
             {
                 if ((_Miberia_LoadedFlag_0 & _Miberia_Loaded_NextClick) == 0u)
                 {
-                    NextClick_k__BackingField = CoreContext.Services.Instrumentation.GetNonObservable<EventHandler>(this, _Miberia_References, 2);
+                    nextClick = CoreContext.Services.Instrumentation.GetNonObservable<EventHandler>(this, _Miberia_References, 2);
                     _Miberia_LoadedFlag_0 = (_Miberia_LoadedFlag_0 | _Miberia_Loaded_NextClick);
                 }
-                return NextClick_k__BackingField;
+                return nextClick;
             }
             set
             {
-                if (CoreContext.Services.Instrumentation.SetNonObservable<EventHandler>(this, _Miberia_References, 2, NextClick_k__BackingField, value))
+                if (CoreContext.Services.Instrumentation.SetNonObservable<EventHandler>(this, _Miberia_References, 2, nextClick, value))
                 {
                     _Miberia_DirtyFlag_0 = (_Miberia_DirtyFlag_0 | _Miberia_Dirty_NextClick);
                 }
                 _Miberia_LoadedFlag_0 = (_Miberia_LoadedFlag_0 | _Miberia_Loaded_NextClick);
                 _Miberia_ControlFlag = (_Miberia_ControlFlag | 0x2);
-                NextClick_k__BackingField = value;
+                nextClick = value;
             }
         }
 
@@ -396,20 +396,20 @@ namespace Miberia.Web.VBUC
             {
                 if ((_Miberia_LoadedFlag_0 & _Miberia_Loaded_PreviousClick) == 0u)
                 {
-                    PreviousClick_k__BackingField = CoreContext.Services.Instrumentation.GetNonObservable<EventHandler>(this, _Miberia_References, 3);
+                    previousClick = CoreContext.Services.Instrumentation.GetNonObservable<EventHandler>(this, _Miberia_References, 3);
                     _Miberia_LoadedFlag_0 = (_Miberia_LoadedFlag_0 | _Miberia_Loaded_PreviousClick);
                 }
-                return PreviousClick_k__BackingField;
+                return previousClick;
             }
             set
             {
-                if (CoreContext.Services.Instrumentation.SetNonObservable<EventHandler>(this, _Miberia_References, 3, PreviousClick_k__BackingField, value))
+                if (CoreContext.Services.Instrumentation.SetNonObservable<EventHandler>(this, _Miberia_References, 3, previousClick, value))
                 {
                     _Miberia_DirtyFlag_0 = (_Miberia_DirtyFlag_0 | _Miberia_Dirty_PreviousClick);
                 }
                 _Miberia_LoadedFlag_0 = (_Miberia_LoadedFlag_0 | _Miberia_Loaded_PreviousClick);
                 _Miberia_ControlFlag = (_Miberia_ControlFlag | 0x2);
-                PreviousClick_k__BackingField = value;
+                previousClick = value;
             }
         }
         #endregion
@@ -423,20 +423,20 @@ namespace Miberia.Web.VBUC
             {
                 if ((_Miberia_LoadedFlag_0 & _Miberia_Loaded_BindingsInternal) == 0u)
                 {
-                    BindingsInternal_k__BackingField = CoreContext.Services.Instrumentation.GetNonObservable<IList<Binding>>(this, _Miberia_References, 5);
+                    bindingsInternal = CoreContext.Services.Instrumentation.GetNonObservable<IList<Binding>>(this, _Miberia_References, 5);
                     _Miberia_LoadedFlag_0 = (_Miberia_LoadedFlag_0 | _Miberia_Loaded_BindingsInternal);
                 }
-                return BindingsInternal_k__BackingField;
+                return bindingsInternal;
             }
             set
             {
-                if (CoreContext.Services.Instrumentation.SetNonObservable<IList<Binding>>(this, _Miberia_References, 5, BindingsInternal_k__BackingField, value))
+                if (CoreContext.Services.Instrumentation.SetNonObservable<IList<Binding>>(this, _Miberia_References, 5, bindingsInternal, value))
                 {
                     _Miberia_DirtyFlag_0 = (_Miberia_DirtyFlag_0 | _Miberia_Dirty_BindingsInternal);
                 }
                 _Miberia_LoadedFlag_0 = (_Miberia_LoadedFlag_0 | _Miberia_Loaded_BindingsInternal);
                 _Miberia_ControlFlag = (_Miberia_ControlFlag | 0x2);
-                BindingsInternal_k__BackingField = value;
+                bindingsInternal = value;
             }
         }
 
@@ -446,14 +446,14 @@ namespace Miberia.Web.VBUC
             get
             {
                 CoreContext.Services.Instrumentation.Track(this);
-                return ConnectionStringInternal_k__BackingField;
+                return connectionStringInternal;
             }
             set
             {
                 _Miberia_DirtyFlag_0 = (_Miberia_DirtyFlag_0 | _Miberia_Dirty_ConnectionStringInternal);
                 CoreContext.Services.Instrumentation.Track(this);
                 _Miberia_ControlFlag = (_Miberia_ControlFlag | 0x2);
-                ConnectionStringInternal_k__BackingField = value;
+                connectionStringInternal = value;
             }
         }
 

@@ -10,27 +10,27 @@ namespace Miberia.Web.VBUC
   [Observable()]
   public class FlexGrid : DataGridView, IGridContent
   {
-    private int RowsCountInternal_k__BackingField;
-    private FlexGridRowCollection GridItems__k__BackingField;
-    private int Version_k__BackingField;
-    private int FixedColumns_k__BackingField;
-    private int CurrentRowIndexInternal_k__BackingField;
-    private int ColSelInternal_k__BackingField;
-    private int RowSelInternal_k__BackingField;
-    private int CurrentColumnIndexInternal_k__BackingField;
-    private int FixedRowsCount_k__BackingField;
-    private DataGridViewCellEventHandler CellLeave_k__BackingField;
-    private string CellPicture_k__BackingField;
-    private int ColCount__k__BackingField;
-    private int[] ColData_k__BackingField;
-    private int[] GridCellCoordinates_k__BackingField;
-    private bool NeedsRefresh_k__BackingField;
-    private bool NeedsRefreshColumns_k__BackingField;
-    private object RowHeadersTag_k__BackingField;
-    private long RowHeightMin_k__BackingField;
-    private ScrollEventHandler Scroll_k__BackingField;
-    private bool WordWrap_k__BackingField;
-    private System.EventHandler EnterCell_k__BackingField;
+    private int rowsCountInternal;
+    private FlexGridRowCollection gridItems;
+    private int version;
+    private int fixedColumns;
+    private int currentRowIndexInternal;
+    private int colSelInternal;
+    private int rowSelInternal;
+    private int currentColumnIndexInternal;
+    private int fixedRowsCount;
+    private DataGridViewCellEventHandler cellLeave;
+    private string cellPicture;
+    private int colCount;
+    private int[] colData;
+    private int[] gridCellCoordinates;
+    private bool needsRefresh;
+    private bool needsRefreshColumns;
+    private object rowHeadersTag;
+    private long rowHeightMin;
+    private ScrollEventHandler scroll;
+    private bool wordWrap;
+    private System.EventHandler enterCell;
     private uint _Miberia_DirtyFlag_0;
     private uint _Miberia_LoadedFlag_0;
 
@@ -1086,7 +1086,7 @@ namespace Miberia.Web.VBUC
       get 
       {
           Miberia.WebMap.Common.Core.Context.CoreContext.Services.Instrumentation.Track(this);
-          return RowsCountInternal_k__BackingField;
+          return rowsCountInternal;
       }
       set 
       {
@@ -1094,7 +1094,7 @@ namespace Miberia.Web.VBUC
           _Miberia_DirtyFlag_0 = (_Miberia_DirtyFlag_0 | _Miberia_Dirty_RowsCountInternal);
           Miberia.WebMap.Common.Core.Context.CoreContext.Services.Instrumentation.Track(this);
           _Miberia_ControlFlag = (_Miberia_ControlFlag | 0x2);
-          RowsCountInternal_k__BackingField = value;
+          rowsCountInternal = value;
       }
   }
   [Intercepted()]
@@ -1106,22 +1106,22 @@ namespace Miberia.Web.VBUC
           // and then cached until the loaded flag is reset.
           if ((_Miberia_LoadedFlag_0 & _Miberia_Loaded_GridItems_) == 0u)
           {
-              GridItems__k__BackingField = Miberia.WebMap.Common.Core.Context.CoreContext.Services.Instrumentation.GetObservable<Miberia.Web.VBUC.FlexGridRowCollection>(this, _Miberia_References, 0);
+              gridItems = Miberia.WebMap.Common.Core.Context.CoreContext.Services.Instrumentation.GetObservable<Miberia.Web.VBUC.FlexGridRowCollection>(this, _Miberia_References, 0);
               _Miberia_LoadedFlag_0 = (_Miberia_LoadedFlag_0 | _Miberia_Loaded_GridItems_);
           }
-          return GridItems__k__BackingField;
+          return gridItems;
       }
       set 
       {
           // The dirty bit is set only when instrumentation reports a change, but the loaded bit
           // and the backing field are always updated.
-          if (Miberia.WebMap.Common.Core.Context.CoreContext.Services.Instrumentation.SetObservable<Miberia.Web.VBUC.FlexGridRowCollection>(this, _Miberia_References, 0, GridItems__k__BackingField, value))
+          if (Miberia.WebMap.Common.Core.Context.CoreContext.Services.Instrumentation.SetObservable<Miberia.Web.VBUC.FlexGridRowCollection>(this, _Miberia_References, 0, gridItems, value))
           {
               _Miberia_DirtyFlag_0 = (_Miberia_DirtyFlag_0 | _Miberia_Dirty_GridItems_);
           }
           _Miberia_LoadedFlag_0 = (_Miberia_LoadedFlag_0 | _Miberia_Loaded_GridItems_);
           _Miberia_ControlFlag = (_Miberia_ControlFlag | 0x2);
-          GridItems__k__BackingField = value;
+          gridItems = value;
       }
   }
   [Intercepted()]
@@ -1130,14 +1130,14 @@ namespace Miberia.Web.VBUC
       get 
       {
           Miberia.WebMap.Common.Core.Context.CoreContext.Services.Instrumentation.Track(this);
-          return Version_k__BackingField;
+          return version;
       }
       set 
       {
           _Miberia_DirtyFlag_0 = (_Miberia_DirtyFlag_0 | _Miberia_Dirty_Version);
           Miberia.WebMap.Common.Core.Context.CoreContext.Services.Instrumentation.Track(this);
           _Miberia_ControlFlag = (_Miberia_ControlFlag | 0x2);
-          Version_k__BackingField = value;
+          version = value;
       }
   }
   [Intercepted()]
@@ -1146,14 +1146,14 @@ namespace Miberia.Web.VBUC
       get 
       {
           Miberia.WebMap.Common.Core.Context.CoreContext.Services.Instrumentation.Track(this);
-          return FixedColumns_k__BackingField;
+          return fixedColumns;
       }
       set 
       {
           _Miberia_DirtyFlag_0 = (_Miberia_DirtyFlag_0 | _Miberia_Dirty_FixedColumns);
           Miberia.WebMap.Common.Core.Context.CoreContext.Services.Instrumentation.Track(this);
           _Miberia_ControlFlag = (_Miberia_ControlFlag | 0x2);
-          FixedColumns_k__BackingField = value;
+          fixedColumns = value;
       }
   }
   [Intercepted()]
@@ -1162,14 +1162,14 @@ namespace Miberia.Web.VBUC
       get 
       {
           Miberia.WebMap.Common.Core.Context.CoreContext.Services.Instrumentation.Track(this);
-          return CurrentRowIndexInternal_k__BackingField;
+          return currentRowIndexInternal;
       }
       set 
       {
           _Miberia_DirtyFlag_0 = (_Miberia_DirtyFlag_0 | _Miberia_Dirty_CurrentRowIndexInternal);
           Miberia.WebMap.Common.Core.Context.CoreContext.Services.Instrumentation.Track(this);
           _Miberia_ControlFlag = (_Miberia_ControlFlag | 0x2);
-          CurrentRowIndexInternal_k__BackingField = value;
+          currentRowIndexInternal = value;
       }
   }
   [Intercepted()]
@@ -1178,14 +1178,14 @@ namespace Miberia.Web.VBUC
       get 
       {
           Miberia.WebMap.Common.Core.Context.CoreContext.Services.Instrumentation.Track(this);
-          return ColSelInternal_k__BackingField;
+          return colSelInternal;
       }
       set 
       {
           _Miberia_DirtyFlag_0 = (_Miberia_DirtyFlag_0 | _Miberia_Dirty_ColSelInternal);
           Miberia.WebMap.Common.Core.Context.CoreContext.Services.Instrumentation.Track(this);
           _Miberia_ControlFlag = (_Miberia_ControlFlag | 0x2);
-          ColSelInternal_k__BackingField = value;
+          colSelInternal = value;
       }
   }
   [Intercepted()]
@@ -1194,14 +1194,14 @@ namespace Miberia.Web.VBUC
       get 
       {
           Miberia.WebMap.Common.Core.Context.CoreContext.Services.Instrumentation.Track(this);
-          return RowSelInternal_k__BackingField;
+          return rowSelInternal;
       }
       set 
       {
           _Miberia_DirtyFlag_0 = (_Miberia_DirtyFlag_0 | _Miberia_Dirty_RowSelInternal);
           Miberia.WebMap.Common.Core.Context.CoreContext.Services.Instrumentation.Track(this);
           _Miberia_ControlFlag = (_Miberia_ControlFlag | 0x2);
-          RowSelInternal_k__BackingField = value;
+          rowSelInternal = value;
       }
   }
   [Intercepted()]
@@ -1210,14 +1210,14 @@ namespace Miberia.Web.VBUC
       get 
       {
           Miberia.WebMap.Common.Core.Context.CoreContext.Services.Instrumentation.Track(this);
-          return CurrentColumnIndexInternal_k__BackingField;
+          return currentColumnIndexInternal;
       }
       set 
       {
           _Miberia_DirtyFlag_0 = (_Miberia_DirtyFlag_0 | _Miberia_Dirty_CurrentColumnIndexInternal);
           Miberia.WebMap.Common.Core.Context.CoreContext.Services.Instrumentation.Track(this);
           _Miberia_ControlFlag = (_Miberia_ControlFlag | 0x2);
-          CurrentColumnIndexInternal_k__BackingField = value;
+          currentColumnIndexInternal = value;
       }
   }
   [Intercepted()]
@@ -1226,14 +1226,14 @@ namespace Miberia.Web.VBUC
       get 
       {
           Miberia.WebMap.Common.Core.Context.CoreContext.Services.Instrumentation.Track(this);
-          return FixedRowsCount_k__BackingField;
+          return fixedRowsCount;
       }
       set 
       {
           _Miberia_DirtyFlag_0 = (_Miberia_DirtyFlag_0 | _Miberia_Dirty_FixedRowsCount);
           Miberia.WebMap.Common.Core.Context.CoreContext.Services.Instrumentation.Track(this);
           _Miberia_ControlFlag = (_Miberia_ControlFlag | 0x2);
-          FixedRowsCount_k__BackingField = value;
+          fixedRowsCount = value;
       }
   }
 
@@ -1244,20 +1244,20 @@ namespace Miberia.Web.VBUC
       {
           if ((_Miberia_LoadedFlag_0 & _Miberia_Loaded_CellLeave) == 0u)
           {
-              CellLeave_k__BackingField = Miberia.WebMap.Common.Core.Context.CoreContext.Services.Instrumentation.GetNonObservable<DataGridViewCellEventHandler>(this, _Miberia_References, 1);
+              cellLeave = Miberia.WebMap.Common.Core.Context.CoreContext.Services.Instrumentation.GetNonObservable<DataGridViewCellEventHandler>(this, _Miberia_References, 1);
               _Miberia_LoadedFlag_0 = (_Miberia_LoadedFlag_0 | _Miberia_Loaded_CellLeave);
           }
-          return CellLeave_k__BackingField;
+          return cellLeave;
       }
       set 
       {
-          if (Miberia.WebMap.Common.Core.Context.CoreContext.Services.Instrumentation.SetNonObservable<DataGridViewCellEventHandler>(this, _Miberia_References, 1, CellLeave_k__BackingField, value))
+          if (Miberia.WebMap.Common.Core.Context.CoreContext.Services.Instrumentation.SetNonObservable<DataGridViewCellEventHandler>(this, _Miberia_References, 1, cellLeave, value))
           {
               _Miberia_DirtyFlag_0 = (_Miberia_DirtyFlag_0 | _Miberia_Dirty_CellLeave);
           }
           _Miberia_LoadedFlag_0 = (_Miberia_LoadedFlag_0 | _Miberia_Loaded_CellLeave);
           _Miberia_ControlFlag = (_Miberia_ControlFlag | 0x2);
-          CellLeave_k__BackingField = value;
+          cellLeave = value;
       }
   }
   [Intercepted()]
@@ -1266,14 +1266,14 @@ namespace Miberia.Web.VBUC
       get 
       {
           Miberia.WebMap.Common.Core.Context.CoreContext.Services.Instrumentation.Track(this);
-          return CellPicture_k__BackingField;
+          return cellPicture;
       }
       set 
       {
           _Miberia_DirtyFlag_0 = (_Miberia_DirtyFlag_0 | _Miberia_Dirty_CellPicture);
           Miberia.WebMap.Common.Core.Context.CoreContext.Services.Instrumentation.Track(this);
           _Miberia_ControlFlag = (_Miberia_ControlFlag | 0x2);
-          CellPicture_k__BackingField = value;
+          cellPicture = value;
       }
   }
   [Intercepted()]
@@ -1282,14 +1282,14 @@ namespace Miberia.Web.VBUC
       get 
       {
           Miberia.WebMap.Common.Core.Context.CoreContext.Services.Instrumentation.Track(this);
-          return ColCount__k__BackingField;
+          return colCount;
       }
       set 
       {
           _Miberia_DirtyFlag_0 = (_Miberia_DirtyFlag_0 | _Miberia_Dirty_ColCount_);
           Miberia.WebMap.Common.Core.Context.CoreContext.Services.Instrumentation.Track(this);
           _Miberia_ControlFlag = (_Miberia_ControlFlag | 0x2);
-          ColCount__k__BackingField = value;
+          colCount = value;
       }
   }
 
@@ -1300,20 +1300,20 @@ namespace Miberia.Web.VBUC
       {
           if ((_Miberia_LoadedFlag_0 & _Miberia_Loaded_ColData) == 0u)
           {
-              ColData_k__BackingField = Miberia.WebMap.Common.Core.Context.CoreContext.Services.Instrumentation.GetNonObservable<System.Int32[]>(this, _Miberia_References, 2);
+              colData = Miberia.WebMap.Common.Core.Context.CoreContext.Services.Instrumentation.GetNonObservable<System.Int32[]>(this, _Miberia_References, 2);
               _Miberia_LoadedFlag_0 = (_Miberia_LoadedFlag_0 | _Miberia_Loaded_ColData);
           }
-          return ColData_k__BackingField;
+          return colData;
       }
       set 
       {
-          if (Miberia.WebMap.Common.Core.Context.CoreContext.Services.Instrumentation.SetNonObservable<System.Int32[]>(this, _Miberia_References, 2, ColData_k__BackingField, value))
+          if (Miberia.WebMap.Common.Core.Context.CoreContext.Services.Instrumentation.SetNonObservable<System.Int32[]>(this, _Miberia_References, 2, colData, value))
           {
               _Miberia_DirtyFlag_0 = (_Miberia_DirtyFlag_0 | _Miberia_Dirty_ColData);
           }
           _Miberia_LoadedFlag_0 = (_Miberia_LoadedFlag_0 | _Miberia_Loaded_ColData);
           _Miberia_ControlFlag = (_Miberia_ControlFlag | 0x2);
-          ColData_k__BackingField = value;
+          colData = value;
       }
   }
   [Intercepted()]
@@ -1323,20 +1323,20 @@ namespace Miberia.Web.VBUC
       {
           if ((_Miberia_LoadedFlag_0 & _Miberia_Loaded_GridCellCoordinates) == 0u)
           {
-              GridCellCoordinates_k__BackingField = Miberia.WebMap.Common.Core.Context.CoreContext.Services.Instrumentation.GetNonObservable<System.Int32[]>(this, _Miberia_References, 3);
+              gridCellCoordinates = Miberia.WebMap.Common.Core.Context.CoreContext.Services.Instrumentation.GetNonObservable<System.Int32[]>(this, _Miberia_References, 3);
               _Miberia_LoadedFlag_0 = (_Miberia_LoadedFlag_0 | _Miberia_Loaded_GridCellCoordinates);
           }
-          return GridCellCoordinates_k__BackingField;
+          return gridCellCoordinates;
       }
       set 
       {
-          if (Miberia.WebMap.Common.Core.Context.CoreContext.Services.Instrumentation.SetNonObservable<System.Int32[]>(this, _Miberia_References, 3, GridCellCoordinates_k__BackingField, value))
+          if (Miberia.WebMap.Common.Core.Context.CoreContext.Services.Instrumentation.SetNonObservable<System.Int32[]>(this, _Miberia_References, 3, gridCellCoordinates, value))
           {
               _Miberia_DirtyFlag_0 = (_Miberia_DirtyFlag_0 | _Miberia_Dirty_GridCellCoordinates);
           }
           _Miberia_LoadedFlag_0 = (_Miberia_LoadedFlag_0 | _Miberia_Loaded_GridCellCoordinates);
           _Miberia_ControlFlag = (_Miberia_ControlFlag | 0x2);
-          GridCellCoordinates_k__BackingField = value;
+          gridCellCoordinates = value;
       }
   }
   [Intercepted()]
@@ -1345,14 +1345,14 @@ namespace Miberia.Web.VBUC
       get 
       {
           Miberia.WebMap.Common.Core.Context.CoreContext.Services.Instrumentation.Track(this);
-          return NeedsRefresh_k__BackingField;
+          return needsRefresh;
       }
       set 
       {
           _Miberia_DirtyFlag_0 = (_Miberia_DirtyFlag_0 | _Miberia_Dirty_NeedsRefresh);
           Miberia.WebMap.Common.Core.Context.CoreContext.Services.Instrumentation.Track(this);
           _Miberia_ControlFlag = (_Miberia_ControlFlag | 0x2);
-          NeedsRefresh_k__BackingField = value;
+          needsRefresh = value;
       }
   }
   [Intercepted()]
@@ -1361,14 +1361,14 @@ namespace Miberia.Web.VBUC
       get 
       {
           Miberia.WebMap.Common.Core.Context.CoreContext.Services.Instrumentation.Track(this);
-          return NeedsRefreshColumns_k__BackingField;
+          return needsRefreshColumns;
       }
       set 
       {
           _Miberia_DirtyFlag_0 = (_Miberia_DirtyFlag_0 | _Miberia_Dirty_NeedsRefreshColumns);
           Miberia.WebMap.Common.Core.Context.CoreContext.Services.Instrumentation.Track(this);
           _Miberia_ControlFlag = (_Miberia_ControlFlag | 0x2);
-          NeedsRefreshColumns_k__BackingField = value;
+          needsRefreshColumns = value;
       }
   }
   [Intercepted()]
@@ -1378,20 +1378,20 @@ namespace Miberia.Web.VBUC
       {
           if ((_Miberia_LoadedFlag_0 & _Miberia_Loaded_RowHeadersTag) == 0u)
           {
-              RowHeadersTag_k__BackingField = Miberia.WebMap.Common.Core.Context.CoreContext.Services.Instrumentation.GetNonObservable<System.Object>(this, _Miberia_References, 4);
+              rowHeadersTag = Miberia.WebMap.Common.Core.Context.CoreContext.Services.Instrumentation.GetNonObservable<System.Object>(this, _Miberia_References, 4);
               _Miberia_LoadedFlag_0 = (_Miberia_LoadedFlag_0 | _Miberia_Loaded_RowHeadersTag);
           }
-          return RowHeadersTag_k__BackingField;
+          return rowHeadersTag;
       }
       set 
       {
-          if (Miberia.WebMap.Common.Core.Context.CoreContext.Services.Instrumentation.SetNonObservable<System.Object>(this, _Miberia_References, 4, RowHeadersTag_k__BackingField, value))
+          if (Miberia.WebMap.Common.Core.Context.CoreContext.Services.Instrumentation.SetNonObservable<System.Object>(this, _Miberia_References, 4, rowHeadersTag, value))
           {
               _Miberia_DirtyFlag_0 = (_Miberia_DirtyFlag_0 | _Miberia_Dirty_RowHeadersTag);
           }
           _Miberia_LoadedFlag_0 = (_Miberia_LoadedFlag_0 | _Miberia_Loaded_RowHeadersTag);
           _Miberia_ControlFlag = (_Miberia_ControlFlag | 0x2);
-          RowHeadersTag_k__BackingField = value;
+          rowHeadersTag = value;
       }
   }
   [Intercepted()]
@@ -1400,14 +1400,14 @@ namespace Miberia.Web.VBUC
       get 
       {
           Miberia.WebMap.Common.Core.Context.CoreContext.Services.Instrumentation.Track(this);
-          return RowHeightMin_k__BackingField;
+          return rowHeightMin;
       }
       set 
       {
           _Miberia_DirtyFlag_0 = (_Miberia_DirtyFlag_0 | _Miberia_Dirty_RowHeightMin);
           Miberia.WebMap.Common.Core.Context.CoreContext.Services.Instrumentation.Track(this);
           _Miberia_ControlFlag = (_Miberia_ControlFlag | 0x2);
-          RowHeightMin_k__BackingField = value;
+          rowHeightMin = value;
       }
   }
   [Intercepted()]
@@ -1417,20 +1417,20 @@ namespace Miberia.Web.VBUC
       {
           if ((_Miberia_LoadedFlag_0 & _Miberia_Loaded_Scroll) == 0u)
           {
-              Scroll_k__BackingField = Miberia.WebMap.Common.Core.Context.CoreContext.Services.Instrumentation.GetNonObservable<ScrollEventHandler>(this, _Miberia_References, 5);
+              scroll = Miberia.WebMap.Common.Core.Context.CoreContext.Services.Instrumentation.GetNonObservable<ScrollEventHandler>(this, _Miberia_References, 5);
               _Miberia_LoadedFlag_0 = (_Miberia_LoadedFlag_0 | _Miberia_Loaded_Scroll);
           }
-          return Scroll_k__BackingField;
+          return scroll;
       }
       set 
       {
-          if (Miberia.WebMap.Common.Core.Context.CoreContext.Services.Instrumentation.SetNonObservable<ScrollEventHandler>(this, _Miberia_References, 5, Scroll_k__BackingField, value))
+          if (Miberia.WebMap.Common.Core.Context.CoreContext.Services.Instrumentation.SetNonObservable<ScrollEventHandler>(this, _Miberia_References, 5, scroll, value))
           {
               _Miberia_DirtyFlag_0 = (_Miberia_DirtyFlag_0 | _Miberia_Dirty_Scroll);
           }
           _Miberia_LoadedFlag_0 = (_Miberia_LoadedFlag_0 | _Miberia_Loaded_Scroll);
           _Miberia_ControlFlag = (_Miberia_ControlFlag | 0x2);
-          Scroll_k__BackingField = value;
+          scroll = value;
       }
   }
   [Intercepted()]
@@ -1439,14 +1439,14 @@ namespace Miberia.Web.VBUC
       get 
       {
           Miberia.WebMap.Common.Core.Context.CoreContext.Services.Instrumentation.Track(this);
-          return WordWrap_k__BackingField;
+          return wordWrap;
       }
       set 
       {
           _Miberia_DirtyFlag_0 = (_Miberia_DirtyFlag_0 | _Miberia_Dirty_WordWrap);
           Miberia.WebMap.Common.Core.Context.CoreContext.Services.Instrumentation.Track(this);
           _Miberia_ControlFlag = (_Miberia_ControlFlag | 0x2);
-          WordWrap_k__BackingField = value;
+          wordWrap = value;
       }
   }
   [Intercepted()]
@@ -1456,20 +1456,20 @@ namespace Miberia.Web.VBUC
       {
           if ((_Miberia_LoadedFlag_0 & _Miberia_Loaded_EnterCell) == 0u)
           {
-              EnterCell_k__BackingField = Miberia.WebMap.Common.Core.Context.CoreContext.Services.Instrumentation.GetNonObservable<System.EventHandler>(this, _Miberia_References, 6);
+              enterCell = Miberia.WebMap.Common.Core.Context.CoreContext.Services.Instrumentation.GetNonObservable<System.EventHandler>(this, _Miberia_References, 6);
               _Miberia_LoadedFlag_0 = (_Miberia_LoadedFlag_0 | _Miberia_Loaded_EnterCell);
           }
-          return EnterCell_k__BackingField;
+          return enterCell;
       }
       set 
       {
-          if (Miberia.WebMap.Common.Core.Context.CoreContext.Services.Instrumentation.SetNonObservable<System.EventHandler>(this, _Miberia_References, 6, EnterCell_k__BackingField, value))
+          if (Miberia.WebMap.Common.Core.Context.CoreContext.Services.Instrumentation.SetNonObservable<System.EventHandler>(this, _Miberia_References, 6, enterCell, value))
           {
               _Miberia_DirtyFlag_0 = (_Miberia_DirtyFlag_0 | _Miberia_Dirty_EnterCell);
           }
           _Miberia_LoadedFlag_0 = (_Miberia_LoadedFlag_0 | _Miberia_Loaded_EnterCell);
           _Miberia_ControlFlag = (_Miberia_ControlFlag | 0x2);
-          EnterCell_k__BackingField = value;
+          enterCell = value;
       }
   }
   protected override Miberia.WebMap.Common.Core.ReferenceMap _Miberia_GetReferenceMap(Miberia.WebMap.Common.Core.ReferenceMap refs)

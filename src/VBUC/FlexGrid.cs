@@ -1300,14 +1300,14 @@ namespace Miberia.Web.VBUC
       {
           if ((_Miberia_LoadedFlag_0 & _Miberia_Loaded_ColData) == 0u)
           {
-              colData = Miberia.WebMap.Common.Core.Context.CoreContext.Services.Instrumentation.GetNonObservable<System.Int32[]>(this, _Miberia_References, 2);
+              colData = Miberia.WebMap.Common.Core.Context.CoreContext.Services.Instrumentation.GetNonObservable<int[]>(this, _Miberia_References, 2);
               _Miberia_LoadedFlag_0 = (_Miberia_LoadedFlag_0 | _Miberia_Loaded_ColData);
           }
           return colData;
       }
       set 
       {
-          if (Miberia.WebMap.Common.Core.Context.CoreContext.Services.Instrumentation.SetNonObservable<System.Int32[]>(this, _Miberia_References, 2, colData, value))
+          if (Miberia.WebMap.Common.Core.Context.CoreContext.Services.Instrumentation.SetNonObservable<int[]>(this, _Miberia_References, 2, colData, value))
           {
               _Miberia_DirtyFlag_0 = (_Miberia_DirtyFlag_0 | _Miberia_Dirty_ColData);
           }
@@ -1323,14 +1323,14 @@ namespace Miberia.Web.VBUC
       {
           if ((_Miberia_LoadedFlag_0 & _Miberia_Loaded_GridCellCoordinates) == 0u)
           {
-              gridCellCoordinates = Miberia.WebMap.Common.Core.Context.CoreContext.Services.Instrumentation.GetNonObservable<System.Int32[]>(this, _Miberia_References, 3);
+              gridCellCoordinates = Miberia.WebMap.Common.Core.Context.CoreContext.Services.Instrumentation.GetNonObservable<int[]>(this, _Miberia_References, 3);
               _Miberia_LoadedFlag_0 = (_Miberia_LoadedFlag_0 | _Miberia_Loaded_GridCellCoordinates);
           }
           return gridCellCoordinates;
       }
       set 
       {
-          if (Miberia.WebMap.Common.Core.Context.CoreContext.Services.Instrumentation.SetNonObservable<System.Int32[]>(this, _Miberia_References, 3, gridCellCoordinates, value))
+          if (Miberia.WebMap.Common.Core.Context.CoreContext.Services.Instrumentation.SetNonObservable<int[]>(this, _Miberia_References, 3, gridCellCoordinates, value))
           {
               _Miberia_DirtyFlag_0 = (_Miberia_DirtyFlag_0 | _Miberia_Dirty_GridCellCoordinates);
           }
@@ -1378,14 +1378,14 @@ namespace Miberia.Web.VBUC
       {
           if ((_Miberia_LoadedFlag_0 & _Miberia_Loaded_RowHeadersTag) == 0u)
           {
-              rowHeadersTag = Miberia.WebMap.Common.Core.Context.CoreContext.Services.Instrumentation.GetNonObservable<System.Object>(this, _Miberia_References, 4);
+              rowHeadersTag = Miberia.WebMap.Common.Core.Context.CoreContext.Services.Instrumentation.GetNonObservable<object>(this, _Miberia_References, 4);
               _Miberia_LoadedFlag_0 = (_Miberia_LoadedFlag_0 | _Miberia_Loaded_RowHeadersTag);
           }
           return rowHeadersTag;
       }
       set 
       {
-          if (Miberia.WebMap.Common.Core.Context.CoreContext.Services.Instrumentation.SetNonObservable<System.Object>(this, _Miberia_References, 4, rowHeadersTag, value))
+          if (Miberia.WebMap.Common.Core.Context.CoreContext.Services.Instrumentation.SetNonObservable<object>(this, _Miberia_References, 4, rowHeadersTag, value))
           {
               _Miberia_DirtyFlag_0 = (_Miberia_DirtyFlag_0 | _Miberia_Dirty_RowHeadersTag);
           }
